@@ -54,5 +54,10 @@ public static partial class FilenameResolver{
   var title=Regex.Match(html,"<title\\b[^>]*>(?<text>[^<]{1,2048})</title>",RegexOptions.IgnoreCase,Limit);return title.Success?CleanPageName(title.Groups["text"].Value):null;
  }
  static string? CleanPageName(string text){text=WebUtility.HtmlDecode(text).Trim();text=Regex.Replace(text,@"^\s*(?:Download(?:\s+File)?|Filename\s*:)\s+","",RegexOptions.IgnoreCase,Limit);text=Regex.Replace(text,@"\s*[-|–—]\s*RapidRAR(?:\s.*)?$","",RegexOptions.IgnoreCase,Limit).Trim();return LooksLikeFilename(text)?Candidate(text):null;}
+ /// <summary>
+ /// A name, then an extension of letters and digits that is not a page endpoint such as .php; a
+ /// page title has no such extension.
+ /// </summary>
+ static bool LooksLikeFilename(string? value){if(string.IsNullOrWhiteSpace(value))return false;var m=Regex.Match(value.Trim(),@"^.+(?<ext>\.[A-Za-z0-9]+)$",RegexOptions.None,Limit);return m.Success&&!Endpoints.Contains(m.Groups["ext"].Value);}
  static Dictionary<string,string> Attributes(string tag){var attrs=new Dictionary<string,string>(StringComparer.OrdinalIgnoreCase);foreach(Match m in Regex.Matches(tag,@"(?<key>[\w:-]+)\s*=\s*(?:""(?<value>[^""]*)""|'(?<value>[^']*)'|(?<value>[^\s>]+))",RegexOptions.None,Limit))attrs[m.Groups["key"].Value]=m.Groups["value"].Value;return attrs;}
 }

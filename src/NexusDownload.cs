@@ -106,4 +106,3 @@ public static class Secrets{
  /// </summary>
  public static void Delete(string id)=>File.Delete(Path.Combine(Storage.Root,id+".secret"));
 }
-public sealed record Account(string Username,string Password);
