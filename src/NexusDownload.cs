@@ -1,18 +1,13 @@
-using Microsoft.Win32;
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.IO.Pipes;
 using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using System.Windows.Media.Effects;
 using System.Windows.Automation;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 
