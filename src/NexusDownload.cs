@@ -25,7 +25,7 @@ public sealed class SettingsWindow:AppWindow{
  public SettingsWindow(Preferences current){Value=current;originalTheme=current.Theme;Title="Nexus Download · Settings";Width=650;Height=880;MaxHeight=Math.Max(300,SystemParameters.WorkArea.Height-24);ResizeMode=ResizeMode.NoResize;WindowStartupLocation=WindowStartupLocation.CenterOwner;
   // The layout has a fixed 600×850 size. The DownOnly Viewbox shrinks it uniformly on short
   // screens and never enlarges it.
-  var root=new DockPanel{Width=600,Height=850,Margin=new Thickness(18)};var scale=new Viewbox{Stretch=Stretch.Uniform,StretchDirection=StretchDirection.DownOnly,Child=root};Content=scale;
+  var root=new DockPanel{Width=600,Height=850,Margin=new Thickness(18)};Content=new Viewbox{Stretch=Stretch.Uniform,StretchDirection=StretchDirection.DownOnly,Child=root};
   var actions=new StackPanel{Orientation=Orientation.Horizontal,HorizontalAlignment=HorizontalAlignment.Right,Margin=new Thickness(0,10,0,0)};DockPanel.SetDock(actions,Dock.Bottom);root.Children.Add(actions);actions.Children.Add(Theme.Button("Cancel",()=>DialogResult=false,false));actions.Children.Add(Theme.Button("Save settings",Save,true));
   var stack=new StackPanel();root.Children.Add(stack);stack.Children.Add(Header("Settings",false));
   Heading(stack,"Downloads");folder=Box(current.DownloadFolder);var folderRow=new DockPanel();var browse=Theme.Button("Browse…",()=>{using var dialog=new FolderBrowserDialog{SelectedPath=folder.Text,UseDescriptionForTitle=true,Description="Choose your download folder"};if(dialog.ShowDialog()==System.Windows.Forms.DialogResult.OK)folder.Text=dialog.SelectedPath;},false);DockPanel.SetDock(browse,Dock.Right);folderRow.Children.Add(browse);folderRow.Children.Add(folder);stack.Children.Add(folderRow);
